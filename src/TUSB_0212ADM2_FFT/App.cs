@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace TUSB_0212ADM2_FFT
+{
+    /// <summary>
+    /// App.xaml の相互作用ロジック
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}

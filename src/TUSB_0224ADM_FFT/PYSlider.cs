@@ -7,13 +7,14 @@ namespace TUSB_0224ADM_FFT {
     public partial class PYSlider : UserControl {
         public PYSlider() {
             InitializeComponent();
+            SizeChanged += (o, e) => PlaceGrip();
         }
 
         /// <summary>
         /// The coerce callback clamps every incoming value, including bound and animated ones, into
         /// the current Minimum..Maximum, so Value never leaves the range at the moment it is set.
         /// </summary>
-        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(PYSlider), new FrameworkPropertyMetadata(10.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, null, (target, value) => {
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(PYSlider), new FrameworkPropertyMetadata(10.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (target, e) => ((PYSlider)target).PlaceGrip(), (target, value) => {
             var instance = target as PYSlider;
             return Constrain((double)value, instance.Minimum, instance.Maximum);
         }));
@@ -48,6 +49,13 @@ namespace TUSB_0224ADM_FFT {
             if (value < min) return min;
             if (value > max) return max;
             return value;
+        }
+
+        /// <summary>
+        /// Sets the grip's left margin in RootGrid to Value's place between Minimum and Maximum.
+        /// </summary>
+        private void PlaceGrip() {
+            Grip.Margin = new Thickness((Value - Minimum) / (Maximum - Minimum) * (RootGrid.ActualWidth - Grip.ActualWidth), 0, 0, 0);
         }
 
         /// <summary>

@@ -76,6 +76,8 @@ API TUSB0224ADM_Connect(const char *serial) {
     read_input(1, "TUSB0224ADM_CH2");
     input[0].volts_per_code = input[1].volts_per_code = 1.25 / 8388608.0;
     connected = 1;
+    sampling = 0;
+    triggered_at = -1;
     return OK;
 }
 

@@ -51,10 +51,13 @@ static unsigned int pretrigger, channels;
 static double rate, stopped_at;
 static volatile double triggered_at = -1;
 
-static unsigned int check(const char *serial) {
+static int is_unit(const char *serial) {
     const char *own = getenv("TUSB0224ADM_SERIAL");
-    if (!connected || strcmp(serial, own ? own : "0001") != 0) return NOT_CONNECTED;
-    return OK;
+    return strcmp(serial, own ? own : "0001") == 0;
+}
+
+static int connected_to(const char *serial) {
+    return connected && is_unit(serial);
 }
 
 static void read_input(int ch, const char *name) {
@@ -70,8 +73,7 @@ static void read_input(int ch, const char *name) {
 }
 
 API TUSB0224ADM_Connect(const char *serial) {
-    const char *own = getenv("TUSB0224ADM_SERIAL");
-    if (strcmp(serial, own ? own : "0001") != 0) return NOT_FOUND;
+    if (!is_unit(serial)) return NOT_FOUND;
     read_input(0, "TUSB0224ADM_CH1");
     read_input(1, "TUSB0224ADM_CH2");
     input[0].volts_per_code = input[1].volts_per_code = 1.25 / 8388608.0;
@@ -82,7 +84,7 @@ API TUSB0224ADM_Connect(const char *serial) {
 }
 
 API TUSB0224ADM_DisConnect(const char *serial) {
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     connected = sampling = 0;
     return OK;
 }
@@ -92,7 +94,7 @@ API TUSB0224ADM_Ad_Input(const char *serial, unsigned char ch, unsigned char sen
                          unsigned char couple, unsigned char gain) {
     static const double GAINS[3] = {1, 3, 10};
     (void)couple;
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) return SAMPLING;
     if (ch > 1 || sens > 1 || gain > 2) return BAD_ARGUMENT;
     input[ch].volts_per_code = 1.25 / 8388608.0 * (sens ? 10 : 1) / GAINS[gain];
@@ -102,7 +104,7 @@ API TUSB0224ADM_Ad_Input(const char *serial, unsigned char ch, unsigned char sen
 API TUSB0224ADM_Ad_IntClock(const char *serial, unsigned char sel, unsigned int clkdiv,
                             unsigned char filter) {
     (void)filter;
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) return SAMPLING;
     if (sel >= 20) return BAD_ARGUMENT;
     rate = CLOCKS[sel] / (clkdiv + 1.0);
@@ -112,14 +114,14 @@ API TUSB0224ADM_Ad_IntClock(const char *serial, unsigned char sel, unsigned int 
 API TUSB0224ADM_Smpl_TrgLevel(const char *serial, unsigned char select, unsigned char ain_sel,
                               int level1, int level2) {
     (void)ain_sel, (void)level1, (void)level2;
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) return SAMPLING;
     trigger_mode = select;
     return OK;
 }
 
 API TUSB0224ADM_Smpl_Start(const char *serial, unsigned int pre_trg_len, unsigned char sample_ch) {
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) return SAMPLING;
     if (sample_ch > 2) return BAD_ARGUMENT;
     pretrigger = pre_trg_len;
@@ -131,13 +133,13 @@ API TUSB0224ADM_Smpl_Start(const char *serial, unsigned int pre_trg_len, unsigne
 }
 
 API TUSB0224ADM_Smpl_SoftTrigger(const char *serial) {
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling && triggered_at < 0) triggered_at = now();
     return OK;
 }
 
 API TUSB0224ADM_Smpl_Stop(const char *serial) {
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) stopped_at = now();
     sampling = 0;
     return OK;
@@ -147,7 +149,7 @@ API TUSB0224ADM_Smpl_Stop(const char *serial) {
 API TUSB0224ADM_Smpl_Data(const char *serial, unsigned char ch, int *data, unsigned int *len) {
     double start = triggered_at, due;
     unsigned int n = 0, k;
-    if (check(serial)) return NOT_CONNECTED;
+    if (!connected_to(serial)) return NOT_CONNECTED;
     if (ch > 1) return BAD_ARGUMENT;
     /* SampleChannel: 0 both, 1 Ch1 only, 2 Ch2 only; Channel: 0 CH1, 1 CH2. */
     if (start >= 0 && channels != (ch == 0 ? 2u : 1u)) {

@@ -34,6 +34,7 @@ static double now(void) {
 
 enum { OK = 0, BAD_ARGUMENT = 1, NOT_CONNECTED = 2, NOT_FOUND = 4, SAMPLING = 8 };
 enum { MAX_SINES = 16, SOFTWARE_TRIGGER = 6 };
+static const double VOLTS_PER_CODE = 1.25 / 8388608.0; /* Att0dB, Gain1: 1.25 V over 2^23 */
 
 /* Fixed clocks in ClockSource's order; the four external ones are 0 (none is connected). */
 static const double CLOCKS[20] = {512000, 256000, 128000, 64000, 400000, 200000, 100000, 50000,
@@ -76,7 +77,7 @@ API TUSB0224ADM_Connect(const char *serial) {
     if (!is_unit(serial)) return NOT_FOUND;
     read_input(0, "TUSB0224ADM_CH1");
     read_input(1, "TUSB0224ADM_CH2");
-    input[0].volts_per_code = input[1].volts_per_code = 1.25 / 8388608.0;
+    input[0].volts_per_code = input[1].volts_per_code = VOLTS_PER_CODE;
     connected = 1;
     sampling = 0;
     triggered_at = -1;
@@ -97,7 +98,7 @@ API TUSB0224ADM_Ad_Input(const char *serial, unsigned char ch, unsigned char sen
     if (!connected_to(serial)) return NOT_CONNECTED;
     if (sampling) return SAMPLING;
     if (ch > 1 || sens > 1 || gain > 2) return BAD_ARGUMENT;
-    input[ch].volts_per_code = 1.25 / 8388608.0 * (sens ? 10 : 1) / GAINS[gain];
+    input[ch].volts_per_code = VOLTS_PER_CODE * (sens ? 10 : 1) / GAINS[gain];
     return OK;
 }
 

@@ -86,15 +86,17 @@ namespace TUSB_0224ADM_FFT
             // and no new capture is started, so acquisition halts until Start/Stop is used again.
             Action<object> adcResultArrived = (sender) =>
             {
-                if (m_adm == null)
+                // A local copy, because Start/Stop on the UI thread may clear m_adm at any moment.
+                ADM adm = m_adm;
+                if (adm == null)
                 {
                     return;
                 }
 
                 // Acquisition is stopped before both waveforms are read.
-                m_adm.Stop();
-                int[] waveform1 = m_adm.GetWave(Channel.CH1);
-                int[] waveform2 = m_adm.GetWave(Channel.CH2);
+                adm.Stop();
+                int[] waveform1 = adm.GetWave(Channel.CH1);
+                int[] waveform2 = adm.GetWave(Channel.CH2);
 
                 if (waveform1 == null)
                 {
@@ -108,20 +110,20 @@ namespace TUSB_0224ADM_FFT
 
                 //データのFFT変換.
                 double[] fftResult1 = ExtensionFunction.FFT(
-                                                            m_adm.CodeToVoltage(waveform1, Channel.CH1).ApplyWindowFunction(
-                                                                                                                            m_adm.Settings.WindowFunction),
-                                                            m_adm.Settings.CycleLength_ExponentOf2);
-                // Window and length come from m_adm.Settings, the settings the capture was made
+                                                            adm.CodeToVoltage(waveform1, Channel.CH1).ApplyWindowFunction(
+                                                                                                                            adm.Settings.WindowFunction),
+                                                            adm.Settings.CycleLength_ExponentOf2);
+                // Window and length come from adm.Settings, the settings the capture was made
                 // with. A UI change in the meantime cannot mismatch the data length.
                 double[] fftResult2 = ExtensionFunction.FFT(
-                                                            m_adm.CodeToVoltage(waveform2, Channel.CH2).ApplyWindowFunction(
-                                                                                                                            m_adm.Settings.WindowFunction),
-                                                            m_adm.Settings.CycleLength_ExponentOf2);
+                                                            adm.CodeToVoltage(waveform2, Channel.CH2).ApplyWindowFunction(
+                                                                                                                            adm.Settings.WindowFunction),
+                                                            adm.Settings.CycleLength_ExponentOf2);
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    // Checked again because Start/Stop may have disconnected and cleared m_adm
+                    // Checked again because Start/Stop may have disconnected, or replaced, m_adm
                     // before this posted action runs.
-                    if (m_adm == null)
+                    if (m_adm != adm)
                     {
                         return;
                     }

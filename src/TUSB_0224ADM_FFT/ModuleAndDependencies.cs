@@ -22,7 +22,7 @@ namespace TUSB_0224ADM_FFT
             return (ICommand)obj.GetValue(ClosingProperty);
         }
 
-        public static void SetClosing(DependencyObject obj, bool value)
+        public static void SetClosing(DependencyObject obj, ICommand value)
         {
             obj.SetValue(ClosingProperty, value);
         }
@@ -40,8 +40,8 @@ namespace TUSB_0224ADM_FFT
                 return;
             }
 
-            // A handler is added every time a new ICommand is assigned and is never removed.
-            // Reassigning the command attaches another handler.
+            // Removed first, so reassigning the command leaves one handler.
+            window.Closing -= new CancelEventHandler(OnClosing);
             window.Closing += new CancelEventHandler(OnClosing);
         }
 
@@ -75,7 +75,7 @@ namespace TUSB_0224ADM_FFT
             return (ICommand)obj.GetValue(CommandProperty);
         }
 
-        public static void SetCommand(DependencyObject obj, bool value)
+        public static void SetCommand(DependencyObject obj, ICommand value)
         {
             obj.SetValue(CommandProperty, value);
         }
@@ -93,8 +93,8 @@ namespace TUSB_0224ADM_FFT
                 return;
             }
 
-            // As with the closing behaviour, each new command value adds another SizeChanged
-            // handler.
+            // As with the closing behaviour, one SizeChanged handler whatever the reassignments.
+            grid.SizeChanged -= new SizeChangedEventHandler(SizeChanged);
             grid.SizeChanged += new SizeChangedEventHandler(SizeChanged);
         }
 

@@ -97,8 +97,8 @@ namespace TUSB_0224ADM_FFT {
             // Stopping before reconfiguring avoids the device's busy-sampling error, and clearing
             // the lists drops samples taken under the old settings.
             TUSB0224ADMDriver.Smpl_Stop(SERIAL_NUMBER);
-            _ch1Buff.Clear();
-            _ch2Buff.Clear();
+            lock (_ch1Buff) _ch1Buff.Clear();
+            lock (_ch2Buff) _ch2Buff.Clear();
 
             TUSB0224ADMDriver.Ad_IntClock(SERIAL_NUMBER,
                                         Settings.ClockSource,
@@ -151,8 +151,8 @@ namespace TUSB_0224ADM_FFT {
                             _requestToReloadSettings = false;
 
                             TUSB0224ADMDriver.Smpl_Stop(SERIAL_NUMBER);
-                            _ch1Buff.Clear();
-                            _ch2Buff.Clear();
+                            lock (_ch1Buff) _ch1Buff.Clear();
+                            lock (_ch2Buff) _ch2Buff.Clear();
 
                             TUSB0224ADMDriver.Ad_IntClock(SERIAL_NUMBER,
                                                         Settings.ClockSource,
@@ -273,22 +273,23 @@ namespace TUSB_0224ADM_FFT {
 
 
             if (ch == Channel.CH1) {
-                if (csize > _ch1Buff.Count) {
-                    ret = null;
-                }
-                else {
-                    lock (_ch1Buff) {
+                // The count is checked under the lock, so a Clear cannot come between.
+                lock (_ch1Buff) {
+                    if (csize > _ch1Buff.Count) {
+                        ret = null;
+                    }
+                    else {
                         ret = _ch1Buff.GetRange(0, csize).ToArray();
                         _ch1Buff.RemoveRange(0, csize);
                     }
                 }
             }
             else if (ch == Channel.CH2) {
-                if (csize > _ch2Buff.Count) {
-                    ret = null;
-                }
-                else {
-                    lock (_ch2Buff) {
+                lock (_ch2Buff) {
+                    if (csize > _ch2Buff.Count) {
+                        ret = null;
+                    }
+                    else {
                         ret = _ch2Buff.GetRange(0, csize).ToArray();
                         _ch2Buff.RemoveRange(0, csize);
                     }

@@ -23,30 +23,26 @@ namespace TUSB_0224ADM_FFT
             set { SetValue(WindowFunctionProperty, value); }
         }
 
-        /// <summary>
-        /// Bindings use the registered name "SNEditEnable", not the field name. SerialNProperty
-        /// below likewise registers "SerialNumber".
-        /// </summary>
-        public static readonly DependencyProperty SNEditEn =
+        public static readonly DependencyProperty SNEditEnableProperty =
             DependencyProperty.Register("SNEditEnable",
             typeof(bool),
             typeof(FFTAnalyserSettings));
 
         public bool SNEditEnable
         {
-            get { return (bool)GetValue(SNEditEn); }
-            set { SetValue(SNEditEn, value); }
+            get { return (bool)GetValue(SNEditEnableProperty); }
+            set { SetValue(SNEditEnableProperty, value); }
         }
 
-        public static readonly DependencyProperty SerialNProperty =
+        public static readonly DependencyProperty SerialNumberProperty =
             DependencyProperty.Register("SerialNumber",
             typeof(string),
             typeof(FFTAnalyserSettings));
 
         public string SerialNumber
         {
-            get { return (string)GetValue(SerialNProperty); }
-            set { SetValue(SerialNProperty, value); }
+            get { return (string)GetValue(SerialNumberProperty); }
+            set { SetValue(SerialNumberProperty, value); }
         }
 
         /// <summary>
@@ -264,10 +260,10 @@ namespace TUSB_0224ADM_FFT
                                     {0,121},     //Clk192k
                                     {0,121},     //Clk96k
                                     {0,121},     //Clk48k
-                                   {0,256},     //Clk32_EXT
-                                    {0,256},     //Clk64_EXT
-                                    {0,256},     //Clk128_EXT
-                                    {0,256}      //Clk256_EXT
+                                   {0,256},     //ClkEx32
+                                    {0,256},     //ClkEx64
+                                    {0,256},     //ClkEx128
+                                    {0,256}      //ClkEx256
                                 };
 
             // Lower bound first, then upper. For Clk512k, a ratio of 0 becomes 1 and a ratio of

@@ -410,8 +410,8 @@ namespace TUSB_0224ADM_FFT
 
         public void DrawGrid()
         {
-            double dx = (double)ChartAreaWidth / (double)NumberOfColumns;
-            double dy = (double)ChartAreaHeight / (double)NumberOfRows;
+            double dx = (double)ChartAreaWidth / NumberOfColumns;
+            double dy = (double)ChartAreaHeight / NumberOfRows;
 
             //縦軸グリッド点を描画
             for (int x = 0; x < NumberOfColumns + 1 + NumberOfColumns * (NumberOfMinorTicks - 1); x++)
@@ -431,7 +431,7 @@ namespace TUSB_0224ADM_FFT
         {
             // For example, a Span of 10000 Hz over a chart area 780 px wide gives about 12.8
             // Hz/px.
-            double hertzPerPixel = (double)settings.Span / ChartAreaWidth;                                  //[Hz/px]
+            double hertzPerPixel = settings.Span / ChartAreaWidth;                                          //[Hz/px]
             // Each row is one Div. With a Div of 10 dB, 10 rows and 380 px, this is about 0.26
             // dBV/px.
             double dBVPerPixel = (double)settings.Div * NumberOfRows / ChartAreaHeight;                     //[dBV/px]
@@ -584,7 +584,7 @@ namespace TUSB_0224ADM_FFT
 
             int dx, dy;
             int xIcr, yIcr;
-            int x, y;
+            int error, step;
 
             dx = (x1 > x0) ? x1 - x0 : x0 - x1;
             dy = (y1 > y0) ? y1 - y0 : y0 - y1;
@@ -596,31 +596,31 @@ namespace TUSB_0224ADM_FFT
             // 1 pixels, including both endpoints.
             if (dx > dy)    //水平線に近い場合
             {
-                x = -dx;
-                for (y = 0; y <= dx; y++)
+                error = -dx;
+                for (step = 0; step <= dx; step++)
                 {
                     this.DrawPoint(x0, y0, colour);
                     x0 += xIcr;
-                    x += 2 * dy;
-                    if (x >= 0)
+                    error += 2 * dy;
+                    if (error >= 0)
                     {
                         y0 += yIcr;
-                        x -= 2 * dx;
+                        error -= 2 * dx;
                     }
                 }
             }
             else            //垂直線に近い場合
             {
-                y = -dy;
-                for (x = 0; x <= dy; x++)
+                error = -dy;
+                for (step = 0; step <= dy; step++)
                 {
                     this.DrawPoint(x0, y0, colour);
                     y0 += yIcr;
-                    y += 2 * dx;
-                    if (y >= 0)
+                    error += 2 * dx;
+                    if (error >= 0)
                     {
                         x0 += xIcr;
-                        y -= 2 * dy;
+                        error -= 2 * dy;
                     }
                 }
             }
@@ -630,11 +630,10 @@ namespace TUSB_0224ADM_FFT
         public unsafe void Clear(Color colour)
         {
             byte* pixel = (byte*)ScreenBitmapSource.BackBuffer;
-            // This value is the number of pixels, not bytes. Each iteration writes the 4 bytes of
-            // one pixel.
-            int stride = ScreenBitmapSource.PixelWidth * ScreenBitmapSource.PixelHeight;
+            // Each iteration writes the 4 bytes of one pixel.
+            int pixelCount = ScreenBitmapSource.PixelWidth * ScreenBitmapSource.PixelHeight;
 
-            for (int i = 0; i < stride; i++)
+            for (int i = 0; i < pixelCount; i++)
             {
                 *pixel++ = colour.B;
                 *pixel++ = colour.G;
@@ -655,15 +654,15 @@ namespace TUSB_0224ADM_FFT
         public unsafe void Fill(Color colour)
         {
             byte* pixel = (byte*)ScreenBitmapSource.BackBuffer;
-            int stride = ScreenBitmapSource.PixelWidth * ScreenBitmapSource.PixelHeight;
+            int pixelCount = ScreenBitmapSource.PixelWidth * ScreenBitmapSource.PixelHeight;
 
-            for (int i = 0; i < stride; i++)
+            for (int i = 0; i < pixelCount; i++)
             {
-                *pixel = (byte)(((int)(colour.B - (int)*pixel) * colour.A >> 8) + (int)*pixel);
+                *pixel = (byte)(((colour.B - *pixel) * colour.A >> 8) + *pixel);
                 pixel++;
-                *pixel = (byte)(((int)(colour.G - (int)*pixel) * colour.A >> 8) + (int)*pixel);
+                *pixel = (byte)(((colour.G - *pixel) * colour.A >> 8) + *pixel);
                 pixel++;
-                *pixel = (byte)(((int)(colour.R - (int)*pixel) * colour.A >> 8) + (int)*pixel);
+                *pixel = (byte)(((colour.R - *pixel) * colour.A >> 8) + *pixel);
                 pixel++;
                 *pixel++ = 0xff;
             }

@@ -17,7 +17,7 @@ namespace TUSB_0224ADM_FFT {
         /// channel.
         /// </summary>
         private const int BUFF_SIZE = 0x02000000;
-        private string SERIAL_NUMBER = "0001";
+        private string _serialNumber = "0001";
 
         /// <summary>
         /// Indexed by the byte value of InputSelect, so the enum's values must stay within 0..9 and
@@ -61,11 +61,11 @@ namespace TUSB_0224ADM_FFT {
 
         public void Connect() {
             try {
-                SERIAL_NUMBER = Settings.SerialNumber;
-                TUSB0224ADMDriver.Connect(SERIAL_NUMBER   );
+                _serialNumber = Settings.SerialNumber;
+                TUSB0224ADMDriver.Connect(_serialNumber   );
                 // Channel 0 and 1 here correspond to Channel.CH1 and CH2 in the sampling calls.
-                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER,0,iset[(byte)Settings.InputSelCh1].att , iset[(byte)Settings.InputSelCh1].couple , iset[(byte)Settings.InputSelCh1].gain);
-                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER,1,iset[(byte)Settings.InputSelCh2].att , iset[(byte)Settings.InputSelCh2].couple , iset[(byte)Settings.InputSelCh2].gain);
+                TUSB0224ADMDriver.Ad_Input(_serialNumber,0,iset[(byte)Settings.InputSelCh1].att , iset[(byte)Settings.InputSelCh1].couple , iset[(byte)Settings.InputSelCh1].gain);
+                TUSB0224ADMDriver.Ad_Input(_serialNumber,1,iset[(byte)Settings.InputSelCh2].att , iset[(byte)Settings.InputSelCh2].couple , iset[(byte)Settings.InputSelCh2].gain);
                 // Remembering the applied selection lets Start skip Ad_Input when the range has
                 // not changed.
                 CurrentInputSelCh1 = Settings.InputSelCh1;
@@ -96,30 +96,30 @@ namespace TUSB_0224ADM_FFT {
 
             // Stopping before reconfiguring avoids the device's busy-sampling error, and clearing
             // the lists drops samples taken under the old settings.
-            TUSB0224ADMDriver.Smpl_Stop(SERIAL_NUMBER);
+            TUSB0224ADMDriver.Smpl_Stop(_serialNumber);
             lock (_ch1Buff) _ch1Buff.Clear();
             lock (_ch2Buff) _ch2Buff.Clear();
 
-            TUSB0224ADMDriver.Ad_IntClock(SERIAL_NUMBER,
+            TUSB0224ADMDriver.Ad_IntClock(_serialNumber,
                                         Settings.ClockSource,
                                         Settings.ClockDivisionRatio,
                                         Settings.Filter);
 
             if (CurrentInputSelCh1 != Settings.InputSelCh1) {
-                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER,0, iset[(byte)Settings.InputSelCh1].att, iset[(byte)Settings.InputSelCh1].couple, iset[(byte)Settings.InputSelCh1].gain);
+                TUSB0224ADMDriver.Ad_Input(_serialNumber,0, iset[(byte)Settings.InputSelCh1].att, iset[(byte)Settings.InputSelCh1].couple, iset[(byte)Settings.InputSelCh1].gain);
                 CurrentInputSelCh1 = Settings.InputSelCh1;
             }
             if (CurrentInputSelCh2 != Settings.InputSelCh2) {
-                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER,1, iset[(byte)Settings.InputSelCh2].att, iset[(byte)Settings.InputSelCh2].couple, iset[(byte)Settings.InputSelCh2].gain);
+                TUSB0224ADMDriver.Ad_Input(_serialNumber,1, iset[(byte)Settings.InputSelCh2].att, iset[(byte)Settings.InputSelCh2].couple, iset[(byte)Settings.InputSelCh2].gain);
                 CurrentInputSelCh2 = Settings.InputSelCh2;
             }
 
-            TUSB0224ADMDriver.Smpl_TrgLevel(SERIAL_NUMBER,
+            TUSB0224ADMDriver.Smpl_TrgLevel(_serialNumber,
                                         Settings.Triggermode,
                                         Settings.TriggerInSel,
                                         Settings.TrgLevel1,
                                         Settings.TrgLevel2);
-            TUSB0224ADMDriver.Smpl_Start(SERIAL_NUMBER,
+            TUSB0224ADMDriver.Smpl_Start(_serialNumber,
                                         Settings.PretriggerLength,
                                         Settings.SampleChannel);
 
@@ -150,30 +150,30 @@ namespace TUSB_0224ADM_FFT {
                         if (_requestToReloadSettings) {
                             _requestToReloadSettings = false;
 
-                            TUSB0224ADMDriver.Smpl_Stop(SERIAL_NUMBER);
+                            TUSB0224ADMDriver.Smpl_Stop(_serialNumber);
                             lock (_ch1Buff) _ch1Buff.Clear();
                             lock (_ch2Buff) _ch2Buff.Clear();
 
-                            TUSB0224ADMDriver.Ad_IntClock(SERIAL_NUMBER,
+                            TUSB0224ADMDriver.Ad_IntClock(_serialNumber,
                                                         Settings.ClockSource,
                                                         Settings.ClockDivisionRatio,
                                                         Settings.Filter);
 
                             if (CurrentInputSelCh1 != Settings.InputSelCh1) {
-                                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER, 0, iset[(byte)Settings.InputSelCh1].att, iset[(byte)Settings.InputSelCh1].couple, iset[(byte)Settings.InputSelCh1].gain);
+                                TUSB0224ADMDriver.Ad_Input(_serialNumber, 0, iset[(byte)Settings.InputSelCh1].att, iset[(byte)Settings.InputSelCh1].couple, iset[(byte)Settings.InputSelCh1].gain);
                                 CurrentInputSelCh1 = Settings.InputSelCh1;
                             }
                             if (CurrentInputSelCh2 != Settings.InputSelCh2) {
-                                TUSB0224ADMDriver.Ad_Input(SERIAL_NUMBER, 1, iset[(byte)Settings.InputSelCh2].att, iset[(byte)Settings.InputSelCh2].couple, iset[(byte)Settings.InputSelCh2].gain);
+                                TUSB0224ADMDriver.Ad_Input(_serialNumber, 1, iset[(byte)Settings.InputSelCh2].att, iset[(byte)Settings.InputSelCh2].couple, iset[(byte)Settings.InputSelCh2].gain);
                                 CurrentInputSelCh2 = Settings.InputSelCh2;
                             }
 
-                            TUSB0224ADMDriver.Smpl_TrgLevel(SERIAL_NUMBER,
+                            TUSB0224ADMDriver.Smpl_TrgLevel(_serialNumber,
                                                        Settings.Triggermode,
                                                        Settings.TriggerInSel,
                                                        Settings.TrgLevel1,
                                                        Settings.TrgLevel2);
-                            TUSB0224ADMDriver.Smpl_Start(SERIAL_NUMBER,
+                            TUSB0224ADMDriver.Smpl_Start(_serialNumber,
                                                         Settings.PretriggerLength,
                                                         Settings.SampleChannel);
                         }
@@ -185,7 +185,7 @@ namespace TUSB_0224ADM_FFT {
                         // Resets capacity before each read because Smpl_Data overwrites readsize
                         // with the count returned.
                         readsize = BUFF_SIZE;
-                        TUSB0224ADMDriver.Smpl_Data(SERIAL_NUMBER, Channel.CH1, _readBuff, ref readsize);
+                        TUSB0224ADMDriver.Smpl_Data(_serialNumber, Channel.CH1, _readBuff, ref readsize);
                         if (readsize > 0) {
                             lock (_ch1Buff) {
                                 for (int i = 0; i < readsize; i++) {
@@ -194,7 +194,7 @@ namespace TUSB_0224ADM_FFT {
                             }
                         }
                         readsize = BUFF_SIZE;
-                        TUSB0224ADMDriver.Smpl_Data(SERIAL_NUMBER, Channel.CH2, _readBuff, ref readsize);
+                        TUSB0224ADMDriver.Smpl_Data(_serialNumber, Channel.CH2, _readBuff, ref readsize);
                         if (readsize > 0) {
                             lock (_ch2Buff) {
                                 for (int i = 0; i < readsize; i++) {
@@ -235,7 +235,7 @@ namespace TUSB_0224ADM_FFT {
             // Stop errors are ignored so shutdown proceeds even if the device is already gone or
             // not sampling.
             try {
-                TUSB0224ADMDriver.Smpl_Stop(SERIAL_NUMBER);
+                TUSB0224ADMDriver.Smpl_Stop(_serialNumber);
             }
             catch (System.IO.IOException) {
 
@@ -246,7 +246,7 @@ namespace TUSB_0224ADM_FFT {
         }
 
         public void SoftwareTrigger() {
-            TUSB0224ADMDriver.Smpl_SoftTrigger(SERIAL_NUMBER);
+            TUSB0224ADMDriver.Smpl_SoftTrigger(_serialNumber);
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace TUSB_0224ADM_FFT {
             Stop();
 
             try {
-                TUSB0224ADMDriver.DisConnect(SERIAL_NUMBER);
+                TUSB0224ADMDriver.DisConnect(_serialNumber);
             }
             catch {
 
